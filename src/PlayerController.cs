@@ -527,6 +527,10 @@ public class PlayerController : MonoBehaviour
             }
             stickList.Clear();
 
+            // Integer division runs first, so level / 20 loses its fraction before the add.
+            // Example: level 30 gives 10 + 1 = 11 moves, and level 19 gives 10.
+            moveTotal = Mathf.RoundToInt(10f + level / 20f);
+            moveTxt.text = string.Format("{0:D2}", moveTotal);
             if (world == -1 || gameMode > 0)
             {
                 levelTxt.text = " ";
@@ -542,30 +546,26 @@ public class PlayerController : MonoBehaviour
             }
             else
             {
-                // Integer division runs first, so level / 20 loses its fraction before the add.
-                // Example: level 30 gives 10 + 1 = 11 moves, and level 19 gives 10.
-                moveTotal = Mathf.RoundToInt(10f + level / 20f);
-                moveTxt.text = string.Format("{0:D2}", moveTotal);
                 levelTxt.text = string.Format("{0:D2}-{1:D2}", world, level);
                 // Target grows with moves and a bell-shaped level bonus peaking near level 100.
                 // Example: level 20 gives moveTotal = RoundToInt(11.0) = 11, then 11 * 55 * (1 +
                 // 0.025 * 20 * 181 / 400) = 605 * 1.22625, so the target is 742.
                 levelTarget = Mathf.RoundToInt(moveTotal * 55f * (1f + 0.025f * level * (201 - level) / 400f));
                 scoreTxt.text = (levelTarget - ScoreManager.instance.Score).ToString();
+            }
 
-                // Integer division again: levels 1 to 14 get 5 kinds, level 15 gets 6, level 45
-                // gets 8. More kinds means fewer matches per tap.
-                gameDrawLevelStickTypeTotal = 5 + Mathf.RoundToInt(level / 15f);
+            // Integer division again: levels 1 to 14 get 5 kinds, level 15 gets 6, level 45
+            // gets 8. More kinds means fewer matches per tap.
+            gameDrawLevelStickTypeTotal = 5 + Mathf.RoundToInt(level / 15f);
 
                 
-                // The field count scales with the kind count. Example: 5 kinds give 35 creatures,
-                // 8 kinds give 44. GameDrawMap refills up to this count after every tap.
-                stickTotal = Mathf.RoundToInt(20f + gameDrawLevelStickTypeTotal * 3f);               
+            // The field count scales with the kind count. Example: 5 kinds give 35 creatures,
+            // 8 kinds give 44. GameDrawMap refills up to this count after every tap.
+            stickTotal = Mathf.RoundToInt(20f + gameDrawLevelStickTypeTotal * 3f);               
 
-                // This must run after gameDrawLevelStickTypeTotal is set, because GameGetStickId
-                // picks that many kinds from the pool 1..57.
-                stickNowId = GameGetStickId();
-            }
+            // This must run after gameDrawLevelStickTypeTotal is set, because GameGetStickId
+            // picks that many kinds from the pool 1..57.
+            stickNowId = GameGetStickId();
 
             stickStatus = -1;
             gameDrawMapId = 0;
