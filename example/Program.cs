@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -33,7 +34,7 @@ public static class Program
             {
                 Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
             }
-            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException)
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is SocketException)
             {
                 Console.WriteLine("cannot do that: " + e.Message);
             }
@@ -87,7 +88,7 @@ public static class Program
         foreach (var button in Host.All<Button>())
             screen.Add("button " + Host.PathOf(button) + (button.enabled ? "" : " (disabled)"));
         foreach (var animator in Host.All<Animator>())
-            screen.Add("animator " + Host.PathOf(animator) + ": " + animator.runtimeAnimatorController?.name + " " + animator.state);
+            screen.Add("animator " + Host.PathOf(animator) + ": controller " + animator.runtimeAnimatorController?.name + ", state " + animator.state);
         if (PlayerController.instance)
             screen.Add("creatures " + PlayerController.instance.stickList.Count);
         return string.Join("\n", screen) + "\n";

@@ -21,7 +21,7 @@ public static class Scenes
         Host.Scene("StickerScene", BuildStickerScene);
         Host.Scene("IconScene", BuildIconScene);
 
-        Host.Asset("Selrelia/Prefabs/LoadScreenImage", () => Node("LoadScreenImage").AddComponent<Image>());
+        Host.Asset("Selrelia/Prefabs/LoadScreenImage", () => Node("LoadScreenImage").AddComponent<Image>().gameObject);
         Host.Asset("Selrelia/Prefabs/PopMsg", () =>
         {
             var pop = Node("PopMsg");
@@ -226,7 +226,7 @@ public static class Scenes
         main.msgMainPage = Node("Msg", canvas, false);
         var rule = Node("Rule", main.msgMainPage.transform);
         Label("Text", rule.transform, "Finish @ points ahead of every other player to win.");
-        Btn("OkBtn", rule.transform, main.GameHideMsg);
+        Btn("OkBtn", rule.transform, () => { main.GameHideMsg(); main.GamePrepare(0); });
         main.msgPages = new[] { rule };
 
         // the 3D field

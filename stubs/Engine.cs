@@ -104,6 +104,23 @@ namespace UnityEngine
             obj.destroyed = true;
         }
 
+        // As the engine does, an exception in a script is logged and the frame goes on.
+        internal static bool Call(Action call)
+        {
+            try
+            {
+                call();
+                return true;
+            }
+            catch (Exception e)
+            {
+                if (e is TargetInvocationException && e.InnerException != null)
+                    e = e.InnerException;
+                Debug.LogError(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace);
+                return false;
+            }
+        }
+
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             var co = new Coroutine { owner = owner };
@@ -124,7 +141,13 @@ namespace UnityEngine
                     break;
                 }
                 var top = co.stack.Peek();
-                if (!top.MoveNext())
+                bool more = false;
+                if (!Call(() => more = top.MoveNext()))
+                {
+                    co.done = true;
+                    break;
+                }
+                if (!more)
                 {
                     co.stack.Pop();
                     co.done = co.stack.Count == 0;
@@ -186,7 +209,7 @@ namespace UnityEngine
                 {
                     invokes.Remove(call);
                     if (call.owner)
-                        call.owner.GetType().GetMethod(call.method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(call.owner, null);
+                        Call(() => call.owner.GetType().GetMethod(call.method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(call.owner, null));
                 }
             foreach (var op in loads)
                 if (op.progress < 0.9f)

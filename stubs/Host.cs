@@ -92,13 +92,15 @@ namespace UnityEngine
             Engine.Frame();
         }
 
-        // Clicks the index-th active button of that name; false when there is none or it is disabled.
+        // Clicks the index-th active button of that name, in a frame of its own; false when there is none
+        // or it is disabled.
         public static bool Click(string name, int index = 0)
         {
             var button = All<Button>().Where(b => b.name == name).ElementAtOrDefault(index);
             if (!button || !button.enabled)
                 return false;
             button.onClick.Invoke();
+            Engine.Frame();
             return true;
         }
 

@@ -217,18 +217,23 @@ namespace UnityEngine
             Engine.invokes.Add((this, methodName, Time.timeAsDouble + time));
         }
 
+        static Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+
+        // Calls the message method of that name, of any access, if the script has one.
         internal void Send(string message)
         {
-            for (var t = GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            if (!messages.TryGetValue((GetType(), message), out var m))
             {
-                var m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
-                if (m != null)
+                for (var t = GetType(); m == null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                messages[(GetType(), message)] = m;
+            }
+            if (m != null)
+                Engine.Call(() =>
                 {
                     if (m.Invoke(this, null) is IEnumerator routine)
                         StartCoroutine(routine);
-                    return;
-                }
-            }
+                });
         }
     }
 
