@@ -21,6 +21,7 @@ public abstract class Play
         Host.Reset(Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")),
             typeof(PlayerController).Assembly, typeof(Scenes).Assembly);
         Scenes.Register();
+        UnityEngine.Random.InitState(0);
     }
 
     // From the loading screen to the menu.
