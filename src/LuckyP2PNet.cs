@@ -107,9 +107,4 @@ public class LuckyP2PNet : MonoBehaviour
         PlayerP2PNet.gameStatus = 0;
         MainController.instance.GamePrepare(0);
     }
-
-    void OnDestroy()
-    {
-        GameServerClose();
-    }
 }

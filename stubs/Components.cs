@@ -63,7 +63,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public Vector3 point;
         public float distance;
         public Transform transform => collider ? collider.transform : null;
     }
@@ -100,7 +99,7 @@ namespace UnityEngine
                         far = Math.Min(far, Math.Max(t1, t2));
                     }
                     if (near <= far && near < hitInfo.distance)
-                        hitInfo = new RaycastHit { collider = box, distance = near, point = ray.origin + ray.direction * near };
+                        hitInfo = new RaycastHit { collider = box, distance = near };
                 }
             }
             return hitInfo.collider is not null;

@@ -100,10 +100,8 @@ namespace UnityEngine
         static string Get(string key) => Values().TryGetValue(key, out var v) ? v : null;
 
         public static int GetInt(string key, int defaultValue = 0) => Get(key) is string v ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Get(key) is string v ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Get(key) ?? defaultValue;
         public static void SetInt(string key, int value) => Values()[key] = value.ToString(CultureInfo.InvariantCulture);
-        public static void SetFloat(string key, float value) => Values()[key] = value.ToString("R", CultureInfo.InvariantCulture);
         public static void SetString(string key, string value) => Values()[key] = value;
 
         public static void Save()

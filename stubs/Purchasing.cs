@@ -9,9 +9,9 @@ namespace UnityEngine.Purchasing
 {
     public enum ProductType { Consumable, NonConsumable }
 
-    public enum PurchaseProcessingResult { Complete, Pending }
+    public enum PurchaseProcessingResult { Complete }
 
-    public enum PurchaseFailureReason { PurchasingUnavailable, ProductUnavailable, UserCancelled, PaymentDeclined, Unknown }
+    public enum PurchaseFailureReason { UserCancelled, PaymentDeclined, Unknown }
 
     public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
 
@@ -63,7 +63,6 @@ namespace UnityEngine.Purchasing
     public class ProductDefinition
     {
         public string id { get; internal set; }
-        public ProductType type { get; internal set; }
     }
 
     public class ProductMetadata
@@ -113,7 +112,7 @@ namespace UnityEngine.Purchasing
         {
             products.Add(new Product
             {
-                definition = new ProductDefinition { id = id, type = type },
+                definition = new ProductDefinition { id = id },
                 metadata = new ProductMetadata { localizedTitle = id },
                 availableToPurchase = true
             });

@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 
 namespace DG.Tweening
 {
-    public enum Ease { Linear, OutQuad, OutBack }
+    public enum Ease { OutQuad, OutBack }
 
     public enum RotateMode { Fast }
 
@@ -39,7 +39,6 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.Linear: return t;
                 case Ease.OutBack:
                     const float c1 = 1.70158f;
                     return 1f + (c1 + 1f) * (t - 1f) * (t - 1f) * (t - 1f) + c1 * (t - 1f) * (t - 1f);

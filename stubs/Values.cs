@@ -82,14 +82,11 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
-
         public static float Abs(float f) => Math.Abs(f);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
         // Halves go to the even neighbour, as the engine's.
         public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
-        public static float Clamp01(float f) => f < 0f ? 0f : f > 1f ? 1f : f;
 
         public static float Repeat(float t, float length) => t - (float)Math.Floor(t / length) * length;
 
