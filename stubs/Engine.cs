@@ -194,6 +194,7 @@ namespace UnityEngine
             frame++;
             Time.now += Time.deltaTime;
             behaviours.RemoveAll(b => !b.Alive);
+            objects.RemoveAll(g => !g.Alive);
             foreach (var b in behaviours.ToArray())
                 if (!b.started && Runs(b))
                 {

@@ -104,9 +104,9 @@ namespace UnityEngine
 
         public static void InitState(int seed) { generator = new System.Random(seed); }
 
-        // max exclusive for ints, as the engine's.
+        // max exclusive for ints and inclusive for floats, as the engine's.
         public static int Range(int min, int max) => max <= min ? min : generator.Next(min, max);
 
-        public static float Range(float min, float max) => min + (float)generator.NextDouble() * (max - min);
+        public static float Range(float min, float max) => min + generator.Next(0, 1000001) / 1000000f * (max - min);
     }
 }
