@@ -23,6 +23,7 @@ public static class Program
         Host.Reset(save);
         Scenes.Register();
         Host.Load(args.Length > 0 ? args[0] : "LoadScene");
+        Host.Frame();
         string line;
         while ((line = Console.ReadLine()) != null)
         {
