@@ -15,7 +15,7 @@ namespace UnityEngine
             get
             {
                 foreach (var g in Engine.objects)
-                    if (g.Alive && !g.IsAsset && g.activeInHierarchy && g.GetComponent<Camera>() is Camera c && c.enabled)
+                    if (g.InScene && g.GetComponent<Camera>() is Camera c && c.enabled)
                         return c;
                 return null;
             }
@@ -75,7 +75,7 @@ namespace UnityEngine
             hitInfo = new RaycastHit { distance = float.MaxValue };
             foreach (var g in Engine.objects.ToArray())
             {
-                if (!g.Alive || g.IsAsset || !g.activeInHierarchy)
+                if (!g.InScene)
                     continue;
                 foreach (var component in g.components)
                 {

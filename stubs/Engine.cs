@@ -160,7 +160,7 @@ namespace UnityEngine
                 co.wait = top.Current;
                 co.frame = frame;
                 if (co.wait is WaitForSeconds w)
-                    co.until = Time.timeAsDouble + w.seconds;
+                    co.until = Time.now + w.seconds;
                 return;
             }
         }
@@ -170,7 +170,7 @@ namespace UnityEngine
             switch (co.wait)
             {
                 case WaitForEndOfFrame _: return endOfFrame;
-                case WaitForSeconds _: return !endOfFrame && Time.timeAsDouble >= co.until;
+                case WaitForSeconds _: return !endOfFrame && Time.now >= co.until;
                 case Coroutine other: return !endOfFrame && other.done;
                 case AsyncOperation op: return !endOfFrame && op.isDone;
                 default: return !endOfFrame && frame > co.frame;
@@ -205,7 +205,7 @@ namespace UnityEngine
                     b.Send("Update");
             RunCoroutines(false);
             foreach (var call in invokes.ToArray())
-                if (Time.timeAsDouble >= call.at)
+                if (Time.now >= call.at)
                 {
                     invokes.Remove(call);
                     if (call.owner)
@@ -216,7 +216,7 @@ namespace UnityEngine
                     op.progress = Math.Min(0.9f, op.progress + 0.1f);
             RunCoroutines(true);
             foreach (var d in destroys.ToArray())
-                if (Time.timeAsDouble >= d.at)
+                if (Time.now >= d.at)
                 {
                     destroys.Remove(d);
                     DestroyNow(d.target);
@@ -237,8 +237,8 @@ namespace UnityEngine
         {
             if (!scenes.TryGetValue(name, out var build))
                 throw new ArgumentException("Scene '" + name + "' is not registered.");
-            foreach (var g in objects.ToArray())
-                if (g.Alive && g.transform.parent is null && !g.dontDestroy && !g.asset)
+            foreach (var g in Roots())
+                if (!g.dontDestroy)
                     DestroyNow(g);
             objects.RemoveAll(g => !g.Alive);
             loads.Clear();
@@ -252,10 +252,12 @@ namespace UnityEngine
             {
                 building = false;
             }
-            foreach (var g in objects.ToArray())
-                if (g.Alive && g.transform.parent is null && !g.asset)
-                    Wake(g);
+            foreach (var g in Roots())
+                Wake(g);
         }
+
+        // The live scene objects that have no parent, assets left out.
+        internal static List<GameObject> Roots() => objects.FindAll(g => g.Alive && g.transform.parent is null && !g.asset);
     }
 
     public static class Time
@@ -263,6 +265,5 @@ namespace UnityEngine
         internal static double now;
         public static float deltaTime { get; internal set; } = 1f / 30f;
         public static float time => (float)now;
-        internal static double timeAsDouble => now;
     }
 }

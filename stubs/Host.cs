@@ -109,11 +109,7 @@ namespace UnityEngine
         // The components of type T on active scene objects, parents before children.
         public static IEnumerable<T> All<T>() where T : Component
         {
-            var list = new List<T>();
-            foreach (var g in Engine.objects.ToArray())
-                if (g.Alive && g.transform.parent is null && !g.asset)
-                    list.AddRange(g.GetComponentsInChildren<T>(false));
-            return list;
+            return Engine.Roots().SelectMany(g => g.GetComponentsInChildren<T>(false)).ToList();
         }
 
         // The names from the root down to the object, split by '/'.

@@ -53,7 +53,7 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t = 0f)
         {
             if (obj)
-                Engine.destroys.Add((obj, Time.timeAsDouble + t));
+                Engine.destroys.Add((obj, Time.now + t));
         }
 
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
@@ -67,7 +67,7 @@ namespace UnityEngine
         public static T FindObjectOfType<T>() where T : Object
         {
             foreach (var g in Engine.objects)
-                if (g.Alive && !g.IsAsset && g.activeInHierarchy && g.GetComponent<T>() is T found)
+                if (g.InScene && g.GetComponent<T>() is T found)
                     return found;
             return null;
         }
@@ -95,6 +95,8 @@ namespace UnityEngine
         public bool activeSelf => active;
         public bool activeInHierarchy => active && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
         internal bool IsAsset => transform.root.gameObject.asset;
+        // Live, active and part of the scene rather than an asset.
+        internal bool InScene => Alive && !IsAsset && activeInHierarchy;
 
         public void SetActive(bool value)
         {
@@ -214,7 +216,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            Engine.invokes.Add((this, methodName, Time.timeAsDouble + time));
+            Engine.invokes.Add((this, methodName, Time.now + time));
         }
 
         static Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
