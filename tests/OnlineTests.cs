@@ -14,13 +14,12 @@ public class OnlineTests : Play
         Assert.True(Host.Click("OnlineBtn"));
     }
 
-    static PeerClient Join(string name, int score = -1)
+    static PeerClient Join(string name, int score = 0)
     {
         var peer = Peer();
         peer.Join(name);
         Host.Run(0.2f);
-        if (score >= 0)
-            peer.Score(score);
+        peer.Score(score);
         Host.Run(0.2f);
         return peer;
     }
@@ -90,7 +89,7 @@ public class OnlineTests : Play
         Host.Run(0.2f);
         Assert.Equal(0, PlayerP2PNet.instance.gameOverType);
 
-        Assert.Equal("Success", Round(0, 1));
+        Assert.Equal("Success", Round(-100, 1));
         Assert.Equal(1, PlayerPrefs.GetInt("PrivateGameTotal"));
         Assert.Equal(1, PlayerPrefs.GetInt("PrivateGameWinTotal"));
         Assert.Equal("001", Shown("Canvas/GameOverPanel/Arcade/Record"));
@@ -100,7 +99,7 @@ public class OnlineTests : Play
         Assert.Equal(1, PlayerPrefs.GetInt("PrivateGameTotal"));
         Assert.Equal(0, PlayerPrefs.GetInt("PrivateGameWinTotal"));
 
-        Assert.Equal("Success", Round(0));
+        Assert.Equal("Success", Round(-100));
         Assert.Equal(0, PlayerPrefs.GetInt("PrivateGameTotal"));
     }
 
