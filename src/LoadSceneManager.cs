@@ -75,7 +75,7 @@ public class LoadSceneManager : MonoBehaviour
                 {
                     percentBar.fillAmount = async.progress / mMaxPercent;
                 }
-                percent = async.progress * 100 - 1;
+                percent = async.progress / mMaxPercent * 100;
                 if (percentText)
                 {
                     percentText.text = (int)percent + "%";
@@ -98,8 +98,14 @@ public class LoadSceneManager : MonoBehaviour
         isLoading = false;
         if (loadFirstPanelObject)
         {
-            percentText.text = "100%";
-            percentBar.fillAmount = 1;
+            if (percentText)
+            {
+                percentText.text = "100%";
+            }
+            if (percentBar)
+            {
+                percentBar.fillAmount = 1;
+            }
             loadFirstPanelObject.transform.DOLocalMoveY(loadFirstPanelObject.GetComponent<RectTransform>().rect.height, 1.5f);
             Destroy(loadFirstPanelObject, 2);
             loadFirstPanelObject = null;

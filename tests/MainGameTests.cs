@@ -20,7 +20,7 @@ public class MainGameTests : Play
         var loader = LoadSceneManager.instance;
         var first = loader.loadFirstPanelObject;
         Host.Run(0.1f);
-        Assert.Equal("19%", loader.percentText.text);
+        Assert.Equal("22%", loader.percentText.text);
         Assert.InRange(loader.percentBar.fillAmount, 0.2f, 0.3f);
         Host.Run(0.3f);
         Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
@@ -30,6 +30,14 @@ public class MainGameTests : Play
         Assert.True(first.transform.localPosition.y > 0f);
         Host.Run(2f);
         Assert.True(first == null);
+
+        // The percent text and bar are optional: without them the scene still opens.
+        Fresh();
+        Host.Load("LoadScene");
+        LoadSceneManager.instance.percentText = null;
+        LoadSceneManager.instance.percentBar = null;
+        Host.Run(0.5f);
+        Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
