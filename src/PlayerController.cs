@@ -97,6 +97,7 @@ public class PlayerController : MonoBehaviour
     string[] stickIdArray;
     string stickUnlocked = string.Empty;
     int[] stickRandomArray;
+    int[] stickIdRandomArray;
     int stickRandomId = -1;
 
     int gameContinueTotalMax = 1;
@@ -274,16 +275,16 @@ public class PlayerController : MonoBehaviour
                     // Cycles through a shuffled order of unlocked skins. When the order is used
                     // up, a new one is drawn over indices 1..Length-2, which skips the empty
                     // entries around the ",0," style string.
-                    if (stickRandomId < 0 || stickRandomId >= stickRandomArray.Length - 1)
+                    if (stickRandomId < 0 || stickRandomId >= stickIdRandomArray.Length - 1)
                     {
-                        stickRandomArray = GlobalHelper.RandomGetArray(1, stickIdArray.Length - 2, stickIdArray.Length - 2);
+                        stickIdRandomArray = GlobalHelper.RandomGetArray(1, stickIdArray.Length - 2, stickIdArray.Length - 2);
                         stickRandomId = 0;
                     }
                     else
                     {
                         stickRandomId++;
                     }
-                    stickNowId = int.Parse(stickIdArray[stickRandomArray[stickRandomId]]);
+                    stickNowId = int.Parse(stickIdArray[stickIdRandomArray[stickRandomId]]);
                 }
             }
         }
@@ -294,8 +295,8 @@ public class PlayerController : MonoBehaviour
 
 
 
-        // This replaces the shuffled skin order from above with a seeded pick of
-        // gameDrawLevelStickTypeTotal kinds from 1..57. The result is the per-level kind pool.
+        // The per-level kind pool: a seeded pick of gameDrawLevelStickTypeTotal kinds from 1..57.
+        // The shuffled skin order above is kept apart in stickIdRandomArray.
         stickRandomArray = GlobalHelper.RandomGetArrayBySeed(1, 57, gameDrawLevelStickTypeTotal, levelSeeds + " gameDrawLevelStickTypeTotal " + stickIdHash);
         // The level is clamped to at least 1 in GameGetLevelData, so this branch does not run in
         // level play.

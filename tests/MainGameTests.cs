@@ -70,6 +70,18 @@ public class MainGameTests : Play
         var environment = Player.gameEviConfig[Player.gameEviNowId];
         Assert.Equal(environment.mapPrefab.name + "(Clone)", Player.gameEviMapParent.transform.GetChild(0).name);
         Assert.Same(environment.blockMaterial, Player.gameEviTileParent.transform.GetChild(0).GetChild(0).GetComponent<MeshRenderer>().material);
+
+        // A random skin among several unlocked ones: the next level starts as well.
+        Fresh();
+        PlayerPrefs.SetInt("StickId", -1);
+        PlayerPrefs.SetString("StickUnlocked", ",0,1,2,");
+        Boot();
+        StartLevel();
+        LoseRound();
+        Assert.True(Host.Click("TapToStart"));
+        Host.Run(5f);
+        Assert.Equal(35, Player.stickList.Count);
+        Assert.InRange(Player.stickNowId, 0, 2);
     }
 
     [Fact]
