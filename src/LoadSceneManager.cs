@@ -130,7 +130,7 @@ public class LoadSceneManager : MonoBehaviour
     //截屏滚动出去之后移除
     public static void LoadScreenToSpriteActionDefault(GameObject mObject)
     {
-        mObject.transform.DOLocalMoveY((float)Camera.main.pixelHeight / (float)Camera.main.pixelWidth * 1024f + 10f, 1f);
+        mObject.transform.DOLocalMoveY((float)Camera.main.pixelHeight / Camera.main.pixelWidth * 1024f + 10f, 1f);
         Destroy(mObject, 1f);
     }
     //截屏的调用方法，需要把构造的对象放上去

@@ -915,7 +915,7 @@ public class PlayerController : MonoBehaviour
             instance = this;
         }
         // All game input is ignored outside MainScene or before MainController exists.
-        if (!MainController.instance || SceneManager.GetActiveScene().name.ToString() != "MainScene")
+        if (!MainController.instance || SceneManager.GetActiveScene().name != "MainScene")
         {
             return;
         }

@@ -20,7 +20,7 @@ public class PlayerP2PNetGameClientInfo
         {
             // Both "#" and an empty name mean no name is set; D2 pads the id to two digits, so
             // client 5 shows as "#Guest 05".
-            return string.Format("#Guest {0:D2}", (int)this.clientId);
+            return string.Format("#Guest {0:D2}", this.clientId);
         }
         else if (this.userNameType == 1)
         {
