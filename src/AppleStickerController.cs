@@ -18,18 +18,18 @@ public class AppleStickerController : MonoBehaviour {
     /// Each page gets a 3x3 grid on its first panel: three characters per page as rows, each shown
     /// three times with the matching stickActions controller. Page 2 loads Hamsto06, 07 and 08.
     /// </summary>
-    void GameDrawPanel(int mPageId, GameObject[] mPanles) {
+    void GameDrawPanel(int mPageId, GameObject[] mPanels) {
         //抽奖
-        GameObject targetPanel = mPanles[0];
+        GameObject targetPanel = mPanels[0];
 
         // Three characters per page, so 93 items fill pages up to id 30.
-        int ctmp = mPageId * 3;
+        int tmpFirstId = mPageId * 3;
         float[] tPosX = { -300 , 0 , 300};
         float tmpY = stickPanelMaker.areaPanelHeight - 150;
 
         for (int i = 0; i < 3; i++) {
             // D2 pads the index to two digits, so item 5 loads "Stick/Hamsto05".
-            var tmpObj = Resources.Load<GameObject>(@"Stick/Hamsto" + (ctmp + i).ToString("D2"));
+            var tmpObj = Resources.Load<GameObject>(@"Stick/Hamsto" + (tmpFirstId + i).ToString("D2"));
 
             for (int y = 0; y < 3; y++) {
                 //依序載入棒棒

@@ -137,8 +137,8 @@ public class LoadSceneManager : MonoBehaviour
     /// <param name="mAddToObject">缓存图像的父级</param>
     /// <param name="mAction">截屏时响应方法,有一个默认的方法</param>
     /// <param name="mImagePrefab">截屏时需要的构造模型</param>
-    /// <param name="mDestoryTime">缓存图像移除时间</param>
-    public static IEnumerator LoadScreenToSprite(GameObject mAddToObject, Action<GameObject> mAction, GameObject mImagePrefab = null, float mDestoryTime = 5)
+    /// <param name="mDestroyTime">缓存图像移除时间</param>
+    public static IEnumerator LoadScreenToSprite(GameObject mAddToObject, Action<GameObject> mAction, GameObject mImagePrefab = null, float mDestroyTime = 5)
     {
         Rect mRect = new Rect(0, 0, Screen.width, Screen.height);
         RenderTexture mCurrentRT = RenderTexture.active;
@@ -166,7 +166,7 @@ public class LoadSceneManager : MonoBehaviour
             RectTransform mRectT = mScreenObject.AddComponent<RectTransform>();
             mScreenObject.AddComponent<Image>();
         }
-        Destroy(mTexture, mDestoryTime);
+        Destroy(mTexture, mDestroyTime);
         Sprite mSprite = Sprite.Create(mTexture, mRect, Vector2.zero);
         mScreenObject.GetComponent<Image>().sprite = mSprite;
         mScreenObject.transform.SetParent(mAddToObject.transform, false);

@@ -110,10 +110,10 @@ public class MainController : MonoBehaviour {
     /// </summary>
     public static int mapGetRandColorId(int mNowId)
     {
-        int can = GlobalGameHelper.instance.colors.Length;
+        int candidates = GlobalGameHelper.instance.colors.Length;
         if (mNowId == -1) mNowId = instance.mapColorId;
-        if (mNowId > -1) can--;
-        int id = Random.Range(0, can);
+        if (mNowId > -1) candidates--;
+        int id = Random.Range(0, candidates);
         if (mNowId > -1 && id == mNowId) id = GlobalGameHelper.instance.colors.Length-1;
         return id;
     }
@@ -208,7 +208,7 @@ public class MainController : MonoBehaviour {
         if (addCoinTotal > 0 && !(PlayerController.instance.gameMode > 0 && LuckyP2PNet.instance.gameMatchType == 1))
         {
             GameObject coinObj = Instantiate(coinAddTextPrefab);
-            Text coinText = coinObj.GetComponent<Text>(); coinText.text = string.Format("+{0}", addCoinTotal);
+            Text coinAddText = coinObj.GetComponent<Text>(); coinAddText.text = string.Format("+{0}", addCoinTotal);
             coinObj.transform.SetParent(gamePages[0].transform, false);
             Destroy(coinObj, 2.5f);
         }

@@ -202,10 +202,10 @@ public class PlayerController : MonoBehaviour
                     // Past the first continue, more are earned every gameContinueTotalRate points
                     // above 500. With the default rate of 10000 this is effectively none. The
                     // result is capped at gameContinueTotalMax below.
-                    int go = Mathf.FloorToInt((mScore - 500) / gameContinueTotalRate);
-                    if (go > 0)
+                    int continueEarned = Mathf.FloorToInt((mScore - 500) / gameContinueTotalRate);
+                    if (continueEarned > 0)
                     {
-                        gameContinueTotal += go;
+                        gameContinueTotal += continueEarned;
                     }
                     if (gameContinueTotal > gameContinueTotalMax)
                     {
@@ -234,10 +234,10 @@ public class PlayerController : MonoBehaviour
     public void GameGetLevelData()
     {
         world = PlayerPrefs.GetInt("World");
-        int[] wim = GlobalHelper.LevelDataRead(world);
-        level = wim[0];
-        levelMax = wim[1];
-        levelMaxPlayTimes = wim[2];
+        int[] levelData = GlobalHelper.LevelDataRead(world);
+        level = levelData[0];
+        levelMax = levelData[1];
+        levelMaxPlayTimes = levelData[2];
         if (level < 1)
         {
             level = 1;
@@ -440,12 +440,12 @@ public class PlayerController : MonoBehaviour
             // to the last entry.
             int levelEviRandom = GlobalHelper.RandomXXHashGetCodeInt2(levelSeeds + " EVIID " + gameEviSeeds, 0, gameEviRandomWeight, 100000);
 
-            int nextId = 0, evIRandomWeight = 0;
+            int nextId = 0, eviRandomWeight = 0;
             for (int i = 0; i < gameEviConfig.Length; i++)
             {
                 nextId = i;
-                evIRandomWeight += gameEviConfig[i].randomWeight;
-                if (evIRandomWeight > levelEviRandom)
+                eviRandomWeight += gameEviConfig[i].randomWeight;
+                if (eviRandomWeight > levelEviRandom)
                 {
                     break;
                 }
@@ -621,14 +621,14 @@ public class PlayerController : MonoBehaviour
                         // spread over the extra continues. Example: target 742 with max 2 gives
                         // rate 245.2. Rate 1 is the floor, so a small target does not divide by
                         // zero or go negative.
-                        float go = levelTarget * 0.6f - 200f;
-                        if (go < 0)
+                        float continueScore = levelTarget * 0.6f - 200f;
+                        if (continueScore < 0)
                         {
                             gameContinueTotalRate = 1f;
                         }
                         else
                         {
-                            gameContinueTotalRate = go / (gameContinueTotalMax - 1);
+                            gameContinueTotalRate = continueScore / (gameContinueTotalMax - 1);
                             if (gameContinueTotalRate < 1)
                             {
                                 gameContinueTotalRate = 1f;
@@ -874,13 +874,13 @@ public class PlayerController : MonoBehaviour
             int mScore = mKillTotal * mKillTotal * 5;
             ScoreManager.instance.AddScore(mScore);
 
-            Text mSocreAction = Instantiate<Text>(gameDrawAddScorePrefab);
-            mSocreAction.transform.SetParent(MainController.instance.gamePages[2].transform, false);
-            mSocreAction.transform.localPosition = MainController.instance.gamePages[2].transform.InverseTransformPoint(stickZeroPos);
-            mSocreAction.text = "-" + mScore.ToString();
-            mSocreAction.fontSize = 50 + mScoreSound * 10;
-            mSocreAction.DOFade(0f, 0.5f).SetDelay(0.5f);
-            Destroy(mSocreAction.gameObject, 1f);
+            Text mScoreAction = Instantiate<Text>(gameDrawAddScorePrefab);
+            mScoreAction.transform.SetParent(MainController.instance.gamePages[2].transform, false);
+            mScoreAction.transform.localPosition = MainController.instance.gamePages[2].transform.InverseTransformPoint(stickZeroPos);
+            mScoreAction.text = "-" + mScore.ToString();
+            mScoreAction.fontSize = 50 + mScoreSound * 10;
+            mScoreAction.DOFade(0f, 0.5f).SetDelay(0.5f);
+            Destroy(mScoreAction.gameObject, 1f);
 
             yield return new WaitForSeconds(0.5f);
 
