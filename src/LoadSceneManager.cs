@@ -163,7 +163,7 @@ public class LoadSceneManager : MonoBehaviour
         if (mScreenObject == null)
         {
             mScreenObject = new GameObject();
-            RectTransform mRectT = mScreenObject.AddComponent<RectTransform>();
+            mScreenObject.AddComponent<RectTransform>();
             mScreenObject.AddComponent<Image>();
         }
         Destroy(mTexture, mDestroyTime);

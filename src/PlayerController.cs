@@ -398,7 +398,6 @@ public class PlayerController : MonoBehaviour
         mPos.y = 0.5f;
         GameObject mBlock = Instantiate<GameObject>(stonePrefab);
         mBlock.transform.SetParent(groundParent.transform, false);
-        BlockManager mBlockManger = mBlock.GetComponent<BlockManager>();
         mBlock.transform.localPosition = mPos;
         yield return null;
 
