@@ -14,7 +14,7 @@ public class MainGameTests : Play
     static PlayerController Player => PlayerController.instance;
 
     [Fact]
-    public void Job01_LoadingScreenRisesTo100AndOpensMainScene()
+    public void LoadingScreenRisesTo100AndOpensMainScene()
     {
         Host.Load("LoadScene");
         var loader = LoadSceneManager.instance;
@@ -41,7 +41,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job02_MenuShowsPageOneWithMusicAndTurnsCoinTimerIntoCoins()
+    public void MenuShowsPageOneWithMusicAndTurnsCoinTimerIntoCoins()
     {
         MainController.coinTimer = 27.5f;
         Boot();
@@ -55,7 +55,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job03_StartBuildsTheEnvironmentAndDrawsCreaturesOneByOne()
+    public void StartBuildsTheEnvironmentAndDrawsCreaturesOneByOne()
     {
         Boot();
         Assert.True(Host.Click("StartBtn"));
@@ -85,7 +85,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job04_CreaturesRiseWanderInsideTheBoxAndRemovedOnesFlyOff()
+    public void CreaturesRiseWanderInsideTheBoxAndRemovedOnesFlyOff()
     {
         Boot();
         Host.Click("StartBtn");
@@ -121,7 +121,7 @@ public class MainGameTests : Play
     });
 
     [Fact]
-    public void Job05_TapRemovesTheSameKindInTheTouchBoxScoresAndRefills()
+    public void TapRemovesTheSameKindInTheTouchBoxScoresAndRefills()
     {
         Boot();
         StartLevel();
@@ -140,7 +140,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job06_ReachingTheTargetSavesTheNextLevelAndShowsSuccess()
+    public void ReachingTheTargetSavesTheNextLevelAndShowsSuccess()
     {
         Boot();
         StartLevel();
@@ -157,7 +157,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job07_LosingShowsTheGameOverPageOrTheContinuePage()
+    public void LosingShowsTheGameOverPageOrTheContinuePage()
     {
         Boot();
         StartLevel();
@@ -183,7 +183,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job08_ContinueWithCoinsPaysAndAddsTenMoves()
+    public void ContinueWithCoinsPaysAndAddsTenMoves()
     {
         PlayerPrefs.SetInt("PlayTimes", 6);
         PlayerPrefs.SetInt("Coins", 20);
@@ -204,7 +204,7 @@ public class MainGameTests : Play
     static GameObject GameObjectNamed(string name) => Host.All<Button>().First(b => b.name == name).gameObject;
 
     [Fact]
-    public void Job09_HelpTutorialOnTheFirstPlaysInTwoSteps()
+    public void HelpTutorialOnTheFirstPlaysInTwoSteps()
     {
         Boot();
         StartLevel();
@@ -225,7 +225,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job10_HowToPlayOpensOverTheMenuAndCloses()
+    public void HowToPlayOpensOverTheMenuAndCloses()
     {
         Boot();
         Assert.True(Host.Click("HowToPlayBtn"));
@@ -237,7 +237,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job11_LanguagePageListsEachLanguageInItsOwnAndSwitches()
+    public void LanguagePageListsEachLanguageInItsOwnAndSwitches()
     {
         Boot();
         Assert.True(Host.Click("LanguageBtn"));
@@ -254,7 +254,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job12_HintShieldsTheNewestCreatureForTenSeconds()
+    public void HintShieldsTheNewestCreatureForTenSeconds()
     {
         Boot();
         StartLevel();
@@ -274,7 +274,7 @@ public class MainGameTests : Play
     }
 
     [Fact]
-    public void Job13_FloorWavesAndANegativeWaveTypeFlattensIt()
+    public void FloorWavesAndANegativeWaveTypeFlattensIt()
     {
         Boot();
         var floor = Player.floorGround;

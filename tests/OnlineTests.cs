@@ -25,7 +25,7 @@ public class OnlineTests : Play
     }
 
     [Fact]
-    public void Job15_RulesFirstThenTheRoomWhereAJoinStartsARoundOnTheSeed()
+    public void RulesFirstThenTheRoomWhereAJoinStartsARoundOnTheSeed()
     {
         Boot();
         Assert.True(Host.Click("OnlineBtn"));

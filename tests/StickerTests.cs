@@ -5,7 +5,7 @@ using Xunit;
 public class StickerTests : Play
 {
     [Fact]
-    public void Job16_TheAlbumHas31PagesOfThreeCharactersInThreeActions()
+    public void TheAlbumHas31PagesOfThreeCharactersInThreeActions()
     {
         Host.Load("StickerScene");
         Host.Frame();
@@ -23,7 +23,7 @@ public class StickerTests : Play
     }
 
     [Fact]
-    public void Job17_EachClickPlaysTheNextActionAndKeyTwoReplaysIt()
+    public void EachClickPlaysTheNextActionAndKeyTwoReplaysIt()
     {
         Host.Load("IconScene");
         var animator = Object.FindObjectOfType<IconController>().stickObject.GetComponent<Animator>();

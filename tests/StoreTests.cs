@@ -18,7 +18,7 @@ public class StoreTests : Play
     }
 
     [Fact]
-    public void Job14_BuyingIsDeclinedWithAMessageAndTheButtonComesBack()
+    public void BuyingIsDeclinedWithAMessageAndTheButtonComesBack()
     {
         OpenStore();
         Assert.Equal(4, Host.All<Button>().Count(b => b.name.StartsWith("BuyBtn")));
